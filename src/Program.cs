@@ -108,9 +108,8 @@ namespace VolumeMeterConsole
 
         private static int CalcDummyVolumeLevel(byte byteInput)
         {
-            // Masking off the top bit keeps the value in 0..127, so the sample byte is read as a
-            // magnitude without its sign bit.
-            byte absByteInput = Convert.ToByte((0x7F & byteInput));
+            // The sample byte is signed, so its magnitude is 0..128; 128 scales to 20 like 127.
+            byte absByteInput = Convert.ToByte(Math.Abs((int)(sbyte)byteInput));
             int intInput = Convert.ToInt32(absByteInput);
 
             // Scales 0..127 onto 0..FULL_VOLUME_LEVEL with integer division, so 127 gives 20, 64

@@ -7,7 +7,8 @@
 #define SMALL_SAMPLE_SIZE 32
 #define READ_SIZE 1024
 
-static const pa_sample_spec sampleSpec = { PA_SAMPLE_S16LE, 44100, 2 };
+// Big-endian puts each sample's high byte first, the byte that the meter reads.
+static const pa_sample_spec sampleSpec = { PA_SAMPLE_S16BE, 44100, 2 };
 
 static pthread_mutex_t smallSampleLock = PTHREAD_MUTEX_INITIALIZER;
 static unsigned char smallSample[SMALL_SAMPLE_SIZE];
