@@ -109,8 +109,8 @@ namespace VolumeMeterConsole
         private static int CalcDummyVolumeLevel(byte byteInput)
         {
             // The sample byte is signed, so its magnitude is 0..128; 128 scales to 20 like 127.
-            byte absByteInput = Convert.ToByte(Math.Abs((int)(sbyte)byteInput));
-            int intInput = Convert.ToInt32(absByteInput);
+            // The int cast matters: Math.Abs of the sbyte -128 throws.
+            int intInput = Math.Abs((int)(sbyte)byteInput);
 
             // Scales 0..127 onto 0..FULL_VOLUME_LEVEL with integer division, so 127 gives 20, 64
             // gives 10 and 6 gives 0.
