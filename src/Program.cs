@@ -8,8 +8,8 @@ namespace VolumeMeterConsole
     {
         private const int FULL_VOLUME_LEVEL = 20;
 
-        private static string[] channel1 = new string[20];
-        private static string[] channel2 = new string[20];
+        private static string[] channel1 = new string[FULL_VOLUME_LEVEL];
+        private static string[] channel2 = new string[FULL_VOLUME_LEVEL];
 
         private static byte[] bytesDvCapturedData = new byte[32];
 
